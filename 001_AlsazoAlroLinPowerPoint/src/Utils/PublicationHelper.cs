@@ -1,0 +1,36 @@
+using System.Threading;
+using Alsazo.AlroLin.PowerPoint.Services;
+
+namespace Alsazo.AlroLin.PowerPoint.Utils
+{
+    public class PublicationHelper
+    {
+        private static bool _isStarted;
+
+        public static void SetPresentationFinalIfPublished(IPowerPoint ppConnector)
+        {
+            if (ppConnector == null) return;
+            if (_isStarted) return;
+
+            ThreadPool.QueueUserWorkItem(u =>
+            {
+                try
+                {
+                    _isStarted = true;
+                    while (ppConnector.ActivePresentation != null)
+                    {
+                        if (PresentationDecorator.IsPublished(ppConnector.ActivePresentation) && !ppConnector.ActivePresentation.Final)
+                        {
+                            ppConnector.ActivePresentation.Final = true;
+                        }
+                        Thread.Sleep(2000);
+                    }
+                }
+                finally
+                {
+                    _isStarted = false;
+                }
+            });
+        }
+    }
+}
