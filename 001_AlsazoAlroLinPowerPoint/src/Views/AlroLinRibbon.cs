@@ -23,6 +23,14 @@ namespace Alsazo.AlroLin.PowerPoint.Views
             _powerPoint = powerPoint;
 
             _viewModel = new PresentationViewModel(powerPoint);
+
+            var application = powerPoint.Application;
+            application.WindowActivate += application_WindowActivate;
+            application.AfterPresentationOpen += application_AfterPresentationOpen;
+            if (powerPoint.Is2007)
+                application.PresentationClose += application_Presentation2007Close;
+            else
+                application.PresentationBeforeClose += application_BeforePresentationClose;
         }
 
         private IRibbonUI _ribbon;

@@ -9,6 +9,13 @@ namespace Alsazo.AlroLin.Presenter.Services
     /// </summary>
     public class NetworkReachability : INetworkReachability
     {
+        private readonly string _parseHost;
+
+        public NetworkReachability(string parseHost)
+        {
+            _parseHost = parseHost;
+        }
+
         public bool IsInternetReachable
         {
             get
@@ -17,7 +24,7 @@ namespace Alsazo.AlroLin.Presenter.Services
                 // any other exception reaches the caller.
                 try
                 {
-                    Dns.GetHostEntry("www.parse.com");
+                    Dns.GetHostEntry(_parseHost);
                     return true;
                 }
                 catch (SocketException )

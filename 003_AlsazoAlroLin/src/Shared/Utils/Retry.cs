@@ -93,7 +93,7 @@ namespace Alsazo.AlroLin.Shared.Utils
             try
             {
                  await func();
-                
+                 return;
             }
             catch (Exception)
             {
