@@ -9,6 +9,7 @@ using Alsazo.AlroLin.PowerPoint.Utils;
 using Alsazo.AlroLin.Server.Model;
 using Application = Microsoft.Office.Interop.PowerPoint.Application;
 using Shape = Microsoft.Office.Interop.PowerPoint.Shape;
+using Slide = Microsoft.Office.Interop.PowerPoint.Slide;
 using AlroLinModel = Alsazo.AlroLin.Presenter.Model;
 
 #pragma warning disable 1591

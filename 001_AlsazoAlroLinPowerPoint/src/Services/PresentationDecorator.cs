@@ -13,6 +13,8 @@ using Alsazo.AlroLin.PowerPoint.Utils;
 using Alsazo.AlroLin.Presenter.Model;
 using VerticalAlignment = System.Windows.Forms.VisualStyles.VerticalAlignment;
 using HorizontalAlign = System.Windows.Forms.VisualStyles.HorizontalAlign;
+using Presentation = Microsoft.Office.Interop.PowerPoint.Presentation;
+using Slide = Microsoft.Office.Interop.PowerPoint.Slide;
 
 using Vernacular;
 

@@ -2,6 +2,7 @@ using Alsazo.AlroLin.Presenter.Model;
 using Alsazo.AlroLin.Presenter.Services;
 using Alsazo.AlroLin.PowerPoint.Services;
 using Microsoft.Office.Interop.PowerPoint;
+using Microsoft.VisualStudio.Tools.Applications.Runtime;
 using Alsazo.AlroLin.PowerPoint.Utils;
 using Alsazo.AlroLin.Shared.Services;
 using Ninject;

@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.Windows;
 using System.Windows.Navigation;
+using Ninject;
 using Alsazo.AlroLin.PowerPoint.Services;
 
 namespace Alsazo.AlroLin.PowerPoint.Views
