@@ -68,7 +68,9 @@ namespace Alsazo.AlroLin.PowerPoint
             kernel.Bind<IPowerPoint>().ToConstant(new PowerPointConnector(Application));
             kernel.Bind<INetworkReachability>().ToConstant(network);
             kernel.Bind<IPublicationProcess>().To<PublicationProcess>();
-            kernel.Bind<IPublicationProcessProgress>().To<PublicationProcessProgressWindow>();
+            // The window is named only inside the method that makes it: WPF's assemblies load when
+            // a window is first shown, not when the add-in starts.
+            kernel.Bind<IPublicationProcessProgress>().ToMethod(k => new PublicationProcessProgressWindow());
             kernel.Bind<IPublicationCreator>().To<PublicationCreator>();
             kernel.Bind<IPresentationRatings>().To<PresentationRatings>();
             kernel.Bind<IPrepareThePublicationForStart>().To<PowerpointPresentationAdapter>().InSingletonScope();

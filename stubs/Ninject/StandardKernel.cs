@@ -18,6 +18,7 @@ namespace Ninject
         IBindingToSyntax<T> To<TImplementation>() where TImplementation : T;
         IBindingToSyntax<T> ToSelf();
         IBindingToSyntax<T> ToConstant(T value);
+        IBindingToSyntax<T> ToMethod(Func<IKernel, T> method);
         IBindingToSyntax<T> InSingletonScope();
     }
 
@@ -92,6 +93,7 @@ namespace Ninject
         {
             private readonly object _locker = new object();
             private Type _implementation = typeof(T);
+            private Func<IKernel, T> _method;
             private bool _singleton;
             private object _instance;
 
@@ -113,6 +115,12 @@ namespace Ninject
                 return this;
             }
 
+            public IBindingToSyntax<T> ToMethod(Func<IKernel, T> method)
+            {
+                _method = method;
+                return this;
+            }
+
             public IBindingToSyntax<T> InSingletonScope()
             {
                 _singleton = true;
@@ -123,13 +131,18 @@ namespace Ninject
             {
                 if (!_singleton)
                 {
-                    return ActivatorUtilities.CreateInstance(provider, _implementation);
+                    return Create(provider);
                 }
 
                 lock (_locker)
                 {
-                    return _instance ?? (_instance = ActivatorUtilities.CreateInstance(provider, _implementation));
+                    return _instance ?? (_instance = Create(provider));
                 }
+            }
+
+            private object Create(IServiceProvider provider)
+            {
+                return _method != null ? _method((IKernel)provider) : ActivatorUtilities.CreateInstance(provider, _implementation);
             }
         }
     }
