@@ -241,7 +241,7 @@ namespace Alsazo.AlroLin.Presenter.Services
                 {
                     Rating rating = new Rating
                     {
-                        Comment = parseRating.Get<string>("Comment"),
+                        Comment = parseRating.TryGetValue<string>("Comment", out string comment) ? comment : null,
                         GivenAt = parseRating.Get<DateTime>("GivenAt"),
                         Stars = parseRating.Get<int>("Stars"),
                     };
