@@ -39,4 +39,7 @@ for _ in $(seq 60); do
 done
 
 dotnet build AlroLin.sln -nologo -v q
-dotnet test AlroLin.sln --no-build -nologo
+dotnet test AlroLin.sln --no-build -nologo | tee /tmp/alrolin-tests.log
+# One closing line for all test assemblies.
+sed -nE 's/.*Failed: +([0-9]+), Passed: +([0-9]+).*/\2 \1/p' /tmp/alrolin-tests.log |
+    awk '{ p += $1; f += $2 } END { print p " passed, " f " failed" }'

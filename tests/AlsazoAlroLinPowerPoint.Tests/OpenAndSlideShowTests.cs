@@ -55,6 +55,8 @@ namespace Alsazo.AlroLin.PowerPoint.Tests
         public async Task SlideShow_SendsEachNewVisibleSlide_AndRaisesButNeverLowersMaxSlideShown()
         {
             Publication publication = await AddIn.Published(4);
+            publication.IsUploadCompleted = true;
+            await AddIn.Services.Get<IUpdateThePublication>().Update(publication);
             Presentation deck = await OpenStarted(publication, "slide", "slide hidden", "slide", "slide");
             try
             {
@@ -68,6 +70,7 @@ namespace Alsazo.AlroLin.PowerPoint.Tests
                 Assert.Equal(new[] { "0>1", "1>2", "2>1" }, AddIn.HubCalls("SlideChange", publication.Id)
                     .Select(c => c["FromSlide"] + ">" + c["ToSlide"]).Reverse().Take(3).Reverse());
                 Assert.True(await AddIn.Eventually(async () => (int)(await AddIn.StoredPublication(publication.Id))["MaxSlideShown"] == 2));
+                Assert.True((bool)(await AddIn.StoredPublication(publication.Id))["IsUploadCompleted"]);
             }
             finally
             {

@@ -216,6 +216,7 @@ namespace Alsazo.AlroLin.Presenter.Services
                     Id = parsePublication.ObjectId,
                     Code = parsePublication.Get<string>("Code"),
                     MaxSlideShown = parsePublication.Get<int>("MaxSlideShown"),
+                    IsUploadCompleted = parsePublication.Get<bool>("IsUploadCompleted"),
                     Presentation = new Presentation
                     {
                         Title = parsePresentation.Get<string>("Title"),
