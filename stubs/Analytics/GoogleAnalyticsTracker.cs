@@ -1,5 +1,5 @@
 // Plain stand-in for the GoogleAnalyticsTracker.Core and .Simple packages (not served here):
-// the add-in's calls are kept in memory and written to the trace output; nothing is sent.
+// the add-in's calls are written to the trace output; nothing is sent.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -26,17 +26,7 @@ namespace GoogleAnalyticsTracker.Simple
 
         public SimpleTracker(string trackingAccount, string trackingDomain, ITrackerEnvironment environment)
         {
-            TrackingAccount = trackingAccount;
-            TrackingDomain = trackingDomain;
-            Environment = environment;
         }
-
-        public string TrackingAccount { get; private set; }
-        public string TrackingDomain { get; private set; }
-        public ITrackerEnvironment Environment { get; private set; }
-
-        /// <summary>Every event this tracker was given, in order.</summary>
-        public List<string> Events { get; } = new List<string>();
 
         public void SetCustomVariable(int position, string name, string value, int scope)
         {
@@ -51,10 +41,6 @@ namespace GoogleAnalyticsTracker.Simple
         public Task TrackEventAsync(string category, string action, string label, long value, bool nonInteractive)
         {
             var text = $"{category}/{action} label={label} value={value} vars=[{string.Join(",", _customVariables.Values)}]";
-            lock (Events)
-            {
-                Events.Add(text);
-            }
             Trace.WriteLine("GoogleAnalytics: " + text);
             return Task.FromResult(true);
         }

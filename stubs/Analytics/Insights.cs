@@ -1,5 +1,5 @@
-// Plain stand-in for Xamarin Insights (not served here): what the add-in reports is kept in
-// memory and written to the trace output; nothing is sent.
+// Plain stand-in for Xamarin Insights (not served here): what the add-in reports is written to
+// the trace output; nothing is sent.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -9,9 +9,6 @@ namespace Xamarin
 {
     public static class Insights
     {
-        /// <summary>Every call this stand-in was given, in order.</summary>
-        public static List<string> Log { get; } = new List<string>();
-
         public static void Track(string trackIdentifier, IDictionary<string, string> table = null)
         {
             Write("Track " + trackIdentifier + Format(table));
@@ -39,10 +36,6 @@ namespace Xamarin
 
         private static void Write(string text)
         {
-            lock (Log)
-            {
-                Log.Add(text);
-            }
             Trace.WriteLine("Insights: " + text);
         }
     }

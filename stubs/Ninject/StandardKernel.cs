@@ -16,7 +16,6 @@ namespace Ninject
     public interface IBindingToSyntax<T>
     {
         IBindingToSyntax<T> To<TImplementation>() where TImplementation : T;
-        IBindingToSyntax<T> ToSelf();
         IBindingToSyntax<T> ToConstant(T value);
         IBindingToSyntax<T> ToMethod(Func<IKernel, T> method);
         IBindingToSyntax<T> InSingletonScope();
@@ -100,11 +99,6 @@ namespace Ninject
             public IBindingToSyntax<T> To<TImplementation>() where TImplementation : T
             {
                 _implementation = typeof(TImplementation);
-                return this;
-            }
-
-            public IBindingToSyntax<T> ToSelf()
-            {
                 return this;
             }
 

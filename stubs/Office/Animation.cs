@@ -40,11 +40,6 @@ namespace Microsoft.Office.Interop.PowerPoint
         {
         }
 
-        public int Count
-        {
-            get { return _sequences.Count; }
-        }
-
         public IEnumerator GetEnumerator()
         {
             return _sequences.ToArray().GetEnumerator();
@@ -59,11 +54,6 @@ namespace Microsoft.Office.Interop.PowerPoint
         {
         }
 
-        public int Count
-        {
-            get { return _effects.Count; }
-        }
-
         /// <summary>
         /// A build is what one click plays: an effect triggered on click, or the first effect,
         /// with the effects after it that run with or after the previous one.
@@ -74,19 +64,11 @@ namespace Microsoft.Office.Interop.PowerPoint
         }
 
         /// <summary>
-        /// 1-based.
-        /// </summary>
-        public Effect Item(int Index)
-        {
-            return _effects[Index - 1];
-        }
-
-        /// <summary>
         /// Index -1 appends the effect; otherwise it goes to that 1-based position.
         /// </summary>
         public Effect AddEffect(Shape Shape, MsoAnimEffect effectId, MsoAnimateByLevel Level = MsoAnimateByLevel.msoAnimateLevelNone, MsoAnimTriggerType trigger = MsoAnimTriggerType.msoAnimTriggerOnPageClick, int Index = -1)
         {
-            var effect = new Effect(Shape, effectId, trigger);
+            var effect = new Effect(Shape, trigger);
             if (Index == -1)
             {
                 _effects.Add(effect);
@@ -112,18 +94,15 @@ namespace Microsoft.Office.Interop.PowerPoint
 
     public class Effect
     {
-        internal Effect(Shape shape, MsoAnimEffect effectType, MsoAnimTriggerType trigger)
+        internal Effect(Shape shape, MsoAnimTriggerType trigger)
         {
             Shape = shape;
-            EffectType = effectType;
             Exit = MsoTriState.msoFalse;
             EffectParameters = new EffectParameters();
             Timing = new Timing(trigger);
         }
 
         public Shape Shape { get; private set; }
-
-        public MsoAnimEffect EffectType { get; set; }
 
         /// <summary>
         /// True for an exit effect, false for an entrance.

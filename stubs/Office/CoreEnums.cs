@@ -7,8 +7,6 @@ namespace Microsoft.Office.Core
         msoTrue = -1,
         msoFalse = 0,
         msoCTrue = 1,
-        msoTriStateMixed = -2,
-        msoTriStateToggle = -3,
     }
 
     public enum MsoAutoShapeType

@@ -51,11 +51,6 @@ namespace Microsoft.Office.Interop.PowerPoint
 
         internal DocumentWindow Window { get; private set; }
 
-        public void Save()
-        {
-            DeckFile.Write(this, FullName);
-        }
-
         public void SaveAs(string FileName)
         {
             string fullName = Path.GetFullPath(FileName);

@@ -16,8 +16,6 @@ namespace Microsoft.Office.Core
     /// </summary>
     public interface IRibbonUI
     {
-        void Invalidate();
-
         void InvalidateControl(string ControlID);
 
         void ActivateTab(string ControlID);
@@ -28,10 +26,5 @@ namespace Microsoft.Office.Core
     /// </summary>
     public interface IRibbonControl
     {
-        string Id { get; }
-
-        object Context { get; }
-
-        string Tag { get; }
     }
 }

@@ -79,12 +79,9 @@ namespace Microsoft.Office.Interop.PowerPoint
         internal FillFormat()
         {
             ForeColor = new ColorFormat();
-            Visible = MsoTriState.msoTrue;
         }
 
         public ColorFormat ForeColor { get; private set; }
-
-        public MsoTriState Visible { get; set; }
     }
 
     public class LineFormat

@@ -26,19 +26,6 @@ namespace Microsoft.Office.Interop.PowerPoint
             _slide = slide;
         }
 
-        public int Count
-        {
-            get { return _shapes.Count; }
-        }
-
-        /// <summary>
-        /// A 1-based position or a shape name.
-        /// </summary>
-        public Shape this[object Index]
-        {
-            get { return Find(Index); }
-        }
-
         public Shape AddShape(MsoAutoShapeType Type, float Left, float Top, float Width, float Height)
         {
             string kind = Type == MsoAutoShapeType.msoShapeRoundedRectangle ? "Rounded Rectangle" : "Rectangle";
@@ -46,12 +33,11 @@ namespace Microsoft.Office.Interop.PowerPoint
         }
 
         /// <summary>
-        /// A text box has no fill and no line until they are set.
+        /// A text box has no line until it is set.
         /// </summary>
         public Shape AddTextbox(MsoTextOrientation Orientation, float Left, float Top, float Width, float Height)
         {
             var shape = new Shape("TextBox", Left, Top, Width, Height);
-            shape.Fill.Visible = MsoTriState.msoFalse;
             shape.Line.Visible = MsoTriState.msoFalse;
             return Add(shape);
         }
@@ -145,11 +131,6 @@ namespace Microsoft.Office.Interop.PowerPoint
         {
             _shapes = shapes;
             _members = members;
-        }
-
-        public int Count
-        {
-            get { return _members.Count; }
         }
 
         public Shape Group()

@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
-using System.Runtime.CompilerServices;
 using Microsoft.Office.Core;
 
 namespace Microsoft.Office.Interop.PowerPoint
@@ -23,15 +22,6 @@ namespace Microsoft.Office.Interop.PowerPoint
         public int Count
         {
             get { return _slides.Count; }
-        }
-
-        /// <summary>
-        /// 1-based. (Named apart from the Item method, which C# would otherwise clash with.)
-        /// </summary>
-        [IndexerName("Default")]
-        public Slide this[int Index]
-        {
-            get { return Item(Index); }
         }
 
         /// <summary>

@@ -85,7 +85,7 @@ namespace Microsoft.Office.Interop.PowerPoint
         /// </summary>
         public void GotoSlide(int Index, MsoTriState ResetSlide = MsoTriState.msoFalse)
         {
-            Slide slide = _window.Presentation.Slides[Index];
+            Slide slide = _window.Presentation.Slides.Item(Index);
             State = PpSlideShowState.ppSlideShowRunning;
             Show(slide);
         }

@@ -42,7 +42,7 @@ namespace Parse
 
         /// <summary>
         /// Sends one request under the application id (and the current user's session) and returns
-        /// the answer; an error answer becomes a ParseException with the server's code.
+        /// the answer; an error answer becomes a ParseException with the server's message.
         /// </summary>
         internal static async Task<JObject> RequestAsync(HttpMethod method, string path, HttpContent content)
         {
@@ -59,8 +59,7 @@ namespace Parse
                 JObject json = string.IsNullOrEmpty(text) ? new JObject() : JsonConvert.DeserializeObject<JObject>(text, ReadSettings);
                 if (!response.IsSuccessStatusCode)
                 {
-                    var code = (ParseException.ErrorCode)((int?)json["code"] ?? (int)ParseException.ErrorCode.OtherCause);
-                    throw new ParseException(code, (string)json["error"] ?? response.ReasonPhrase);
+                    throw new ParseException((string)json["error"] ?? response.ReasonPhrase);
                 }
                 return json;
             }
@@ -121,17 +120,8 @@ namespace Parse
 
     public class ParseException : Exception
     {
-        public enum ErrorCode
+        public ParseException(string message) : base(message)
         {
-            OtherCause = -1,
-            ObjectNotFound = 101,
         }
-
-        public ParseException(ErrorCode code, string message) : base(message)
-        {
-            Code = code;
-        }
-
-        public ErrorCode Code { get; }
     }
 }

@@ -51,14 +51,14 @@ namespace Parse
         }
 
         /// <summary>
-        /// Throws a ParseException (ObjectNotFound) when no object has the id.
+        /// Throws a ParseException when no object has the id.
         /// </summary>
         public async Task<T> GetAsync(string objectId)
         {
             T result = (await WhereEqualTo("objectId", objectId).Limit(1).FindAsync()).FirstOrDefault();
             if (result == null)
             {
-                throw new ParseException(ParseException.ErrorCode.ObjectNotFound, "Object with the given objectId not found.");
+                throw new ParseException("Object with the given objectId not found.");
             }
             return result;
         }

@@ -112,7 +112,7 @@ namespace PowerPointHost
                 return;
             }
 
-            _ribbon = new RibbonHost(ribbon, _application);
+            _ribbon = new RibbonHost(ribbon);
             _ribbon.Load();
         }
 

@@ -16,14 +16,12 @@ namespace PowerPointHost
     internal class RibbonHost : IRibbonUI
     {
         private readonly IRibbonExtensibility _ribbon;
-        private readonly Application _application;
         private readonly SynchronizationContext _ui;
         private List<XElement> _controls = new List<XElement>();
 
-        public RibbonHost(IRibbonExtensibility ribbon, Application application)
+        public RibbonHost(IRibbonExtensibility ribbon)
         {
             _ribbon = ribbon;
-            _application = application;
             _ui = SynchronizationContext.Current;
         }
 
@@ -66,21 +64,12 @@ namespace PowerPointHost
                 return;
             }
 
-            Call(onAction, Control(control));
+            Call(onAction, new RibbonControl());
         }
 
         /// <summary>
         /// Office asks again when it next draws the ribbon; so does this host.
         /// </summary>
-        public void Invalidate()
-        {
-            _ui.Post(_ =>
-            {
-                Console.WriteLine("ribbon: invalidated");
-                _controls.ForEach(Describe);
-            }, null);
-        }
-
         public void InvalidateControl(string ControlID)
         {
             _ui.Post(_ =>
@@ -102,16 +91,11 @@ namespace PowerPointHost
             foreach (XAttribute callback in control.Attributes().Where(a => a.Name.LocalName.StartsWith("get", StringComparison.Ordinal)))
             {
                 object result;
-                if (Call(callback.Value, Control(control), out result))
+                if (Call(callback.Value, new RibbonControl(), out result))
                 {
                     Console.WriteLine("  {0} {1}: {2}", callback.Name.LocalName, callback.Value, Show(result));
                 }
             }
-        }
-
-        private RibbonControl Control(XElement control)
-        {
-            return new RibbonControl((string)control.Attribute("id"), _application.ActiveWindow, (string)control.Attribute("tag") ?? "");
         }
 
         private void Call(string name, object argument)
@@ -156,20 +140,11 @@ namespace PowerPointHost
             return result == null ? "(null)" : result.ToString().Replace("\n", "\\n");
         }
 
+        /// <summary>
+        /// The control a callback is asked about; the add-in reads nothing from it.
+        /// </summary>
         private class RibbonControl : IRibbonControl
         {
-            public RibbonControl(string id, object context, string tag)
-            {
-                Id = id;
-                Context = context;
-                Tag = tag;
-            }
-
-            public string Id { get; private set; }
-
-            public object Context { get; private set; }
-
-            public string Tag { get; private set; }
         }
     }
 }

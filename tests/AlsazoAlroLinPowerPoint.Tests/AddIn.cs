@@ -116,10 +116,6 @@ namespace Alsazo.AlroLin.PowerPoint.Tests
 
         private class RibbonUI : IRibbonUI
         {
-            public void Invalidate()
-            {
-            }
-
             public void InvalidateControl(string ControlID)
             {
             }
