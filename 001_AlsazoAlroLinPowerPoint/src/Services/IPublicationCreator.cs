@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using Microsoft.Office.Interop.PowerPoint;
 using Alsazo.AlroLin.Presenter.Model;
 using Presentation = Microsoft.Office.Interop.PowerPoint.Presentation;
 using Slide = Microsoft.Office.Interop.PowerPoint.Slide;
