@@ -1,11 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using Alsazo.AlroLin.Presenter.Model;
 using Alsazo.AlroLin.Presenter.Services;
 using Newtonsoft.Json.Linq;
+using Parse;
 using Xunit;
 
 namespace Alsazo.AlroLin.Tests
@@ -51,6 +54,29 @@ namespace Alsazo.AlroLin.Tests
             publication.ValidUntil = DateTime.Now.AddMinutes(-1);
             await Updates.Update(publication);
             Assert.Null(await Publications.GetByCode(publication.Code));
+        }
+
+        [Fact]
+        public async Task UploadAndUpdate_FailWhenTheServerCannotBeReached()
+        {
+            Publication publication = await UploadNew(1);
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+
+            ParseClient.Initialize(new ParseClient.Configuration { ApplicationId = ParseServer.AppId, Server = "http://127.0.0.1:" + port + "/parse/" });
+            try
+            {
+                publication.Code = null;
+                await Assert.ThrowsAnyAsync<Exception>(() => Upload.UploadWithoutSlides(publication));
+                publication.MaxSlideShown = 4;
+                await Assert.ThrowsAnyAsync<Exception>(() => Updates.Update(publication));
+            }
+            finally
+            {
+                ParseServer.Connect();
+            }
         }
 
         [Fact]

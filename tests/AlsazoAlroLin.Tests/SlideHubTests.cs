@@ -61,7 +61,7 @@ namespace Alsazo.AlroLin.Tests
         }
 
         [Fact]
-        public async Task SendWithoutHubReturnsQuietly()
+        public async Task SendWithoutHubFails()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -72,7 +72,7 @@ namespace Alsazo.AlroLin.Tests
             {
                 var send = connector.Send(new SlideChange { PresentationCode = "offline", FromSlide = 0, ToSlide = 1 });
                 Assert.Same(send, await Task.WhenAny(send, Task.Delay(TimeSpan.FromSeconds(10))));
-                await send;
+                await Assert.ThrowsAnyAsync<Exception>(() => send);
             }
         }
     }

@@ -180,16 +180,12 @@ namespace Alsazo.AlroLin.PowerPoint.Services
 
 				await _publicationCreator.AddSlideContent(slideFiles[i], slide);
 
-				await Retry.UntilTrue(async () =>
+				// Each slide is retried until it is uploaded, so its final attempt decides.
+				allSlidesUploadedSuccesffully &= await Retry.UntilTrue(async () =>
 				{
 					try
 					{
 						var slideStatus = await _uploadThePublication.UploadSlide(publication, slide);
-
-						// Once any attempt reports false, the flag stays false even if a later
-						// retry of this slide succeeds, so IsUploadCompleted ends up false
-						// whenever any attempt failed.
-						allSlidesUploadedSuccesffully = allSlidesUploadedSuccesffully && slideStatus;
 
 						// Throwing sends this attempt to the catch below, which logs it and
 						// returns false so the retry runs again.
@@ -227,7 +223,7 @@ namespace Alsazo.AlroLin.PowerPoint.Services
 		}
 
 		/// <summary>
-		/// Async void: the caller neither waits for the send nor sees its exceptions.
+		/// Async void: the caller does not wait for the send; a failed send is reported.
 		/// </summary>
 		private async void NotifySlideContentChanged(Publication publication, Alsazo.AlroLin.Presenter.Model.Slide slide)
 		{
@@ -235,7 +231,14 @@ namespace Alsazo.AlroLin.PowerPoint.Services
 				PresentationCode = publication.Id,
 				SlideId = slide.Id
 			};
-			await _sendTheCurrentSlide.Send(slideContentChange);
+			try
+			{
+				await _sendTheCurrentSlide.Send(slideContentChange);
+			}
+			catch (Exception ex)
+			{
+				Track.Report(ex, "Sending slide content change failed");
+			}
 		}
 	}
 }

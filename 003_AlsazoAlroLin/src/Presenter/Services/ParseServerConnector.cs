@@ -46,41 +46,36 @@ namespace Alsazo.AlroLin.Presenter.Services
 
         async Task IUploadThePublication.UploadWithoutSlides(Publication publication)
         {
-            try
+            if (publication.Code == null)
             {
-                if (publication.Code == null)
-                {
-                    publication.Code = await GetNextFreeCode();
-                }
-                // One empty Slide object per slide, saved together with the presentation so their
-                // ObjectIds exist before being copied back below.
-                IList<ParseObject> slideObjects = (from s in publication.Presentation.Slides select new ParseObject("Slide")).ToList();
-                var parsePresentation = new ParseObject(publication.Presentation.GetType().Name);
-                parsePresentation["Title"] = publication.Presentation.Title;
-                parsePresentation["Slides"] = slideObjects;
-                await parsePresentation.SaveAsync();
-                // Relies on Slides and slideObjects being in the same order and of the same
-                // length; the ids are needed later by UploadSlide to fetch each Slide object.
-                for (int i = 0; i < slideObjects.Count; i++)
-                {
-                    publication.Presentation.Slides[i].Id = slideObjects[i].ObjectId;
-                }
-                var parsePublication = new ParseObject(publication.GetType().Name);
-                parsePublication["Code"] = publication.Code;
-                parsePublication["MaxSlideShown"] = publication.MaxSlideShown;
-                // Dates are stored in UTC and turned back to local time in ToPublication, so both
-                // sides must convert.
-                parsePublication["PublishedAt"] = publication.PublishedAt.ToUniversalTime();
-                parsePublication["ValidUntil"] = publication.ValidUntil.ToUniversalTime();
-                parsePublication["Presentation"] = parsePresentation;
-                // Starts false; Update copies the caller's IsUploadCompleted once slides are done.
-                parsePublication["IsUploadCompleted"] = false;
-                await parsePublication.SaveAsync();
-                // Id is only set after the publication saves; any exception above is swallowed,
-                // leaving Id unset.
-                publication.Id = parsePublication.ObjectId;
+                publication.Code = await GetNextFreeCode();
             }
-            catch (Exception) { }
+            // One empty Slide object per slide, saved together with the presentation so their
+            // ObjectIds exist before being copied back below.
+            IList<ParseObject> slideObjects = (from s in publication.Presentation.Slides select new ParseObject("Slide")).ToList();
+            var parsePresentation = new ParseObject(publication.Presentation.GetType().Name);
+            parsePresentation["Title"] = publication.Presentation.Title;
+            parsePresentation["Slides"] = slideObjects;
+            await parsePresentation.SaveAsync();
+            // Relies on Slides and slideObjects being in the same order and of the same
+            // length; the ids are needed later by UploadSlide to fetch each Slide object.
+            for (int i = 0; i < slideObjects.Count; i++)
+            {
+                publication.Presentation.Slides[i].Id = slideObjects[i].ObjectId;
+            }
+            var parsePublication = new ParseObject(publication.GetType().Name);
+            parsePublication["Code"] = publication.Code;
+            parsePublication["MaxSlideShown"] = publication.MaxSlideShown;
+            // Dates are stored in UTC and turned back to local time in ToPublication, so both
+            // sides must convert.
+            parsePublication["PublishedAt"] = publication.PublishedAt.ToUniversalTime();
+            parsePublication["ValidUntil"] = publication.ValidUntil.ToUniversalTime();
+            parsePublication["Presentation"] = parsePresentation;
+            // Starts false; Update copies the caller's IsUploadCompleted once slides are done.
+            parsePublication["IsUploadCompleted"] = false;
+            await parsePublication.SaveAsync();
+            // Id is only set after the publication saves; any exception above reaches the caller.
+            publication.Id = parsePublication.ObjectId;
         }
         async Task<bool> IUploadThePublication.UploadSlide(Publication publication, Slide slide)
         {
@@ -135,22 +130,18 @@ namespace Alsazo.AlroLin.Presenter.Services
         }
         async Task IUpdateThePublication.Update(Publication publication)
         {
-            try
-            {
-                var parsePublication =
-                    await ParseObject
-                        .GetQuery(publication.GetType().Name)
-                        .GetAsync(publication.Id);
-                // MaxSlideShown only grows here: a lower local value keeps the stored one. Reset
-                // is the way to move it back.
-                parsePublication["MaxSlideShown"] = publication.MaxSlideShown > parsePublication.Get<int>("MaxSlideShown")
-                    ? publication.MaxSlideShown : parsePublication["MaxSlideShown"];
-                parsePublication["PublishedAt"] = publication.PublishedAt.ToUniversalTime();
-                parsePublication["ValidUntil"] = publication.ValidUntil.ToUniversalTime();
-                parsePublication["IsUploadCompleted"] = publication.IsUploadCompleted;
-                await parsePublication.SaveAsync();
-            }
-            catch (Exception) { }
+            var parsePublication =
+                await ParseObject
+                    .GetQuery(publication.GetType().Name)
+                    .GetAsync(publication.Id);
+            // MaxSlideShown only grows here: a lower local value keeps the stored one. Reset
+            // is the way to move it back.
+            parsePublication["MaxSlideShown"] = publication.MaxSlideShown > parsePublication.Get<int>("MaxSlideShown")
+                ? publication.MaxSlideShown : parsePublication["MaxSlideShown"];
+            parsePublication["PublishedAt"] = publication.PublishedAt.ToUniversalTime();
+            parsePublication["ValidUntil"] = publication.ValidUntil.ToUniversalTime();
+            parsePublication["IsUploadCompleted"] = publication.IsUploadCompleted;
+            await parsePublication.SaveAsync();
         }
         /// <summary>
         /// Sets MaxSlideShown unconditionally, unlike Update, so the progress can move backwards.
@@ -289,7 +280,8 @@ namespace Alsazo.AlroLin.Presenter.Services
             // Uses the first PresenterState found; any further ones are ignored.
             if (versionConf != null && versionConf.TryGetValue<string>("Version", out string versionText))
             {
-                Version.TryParse(versionText, out version);
+                if (!Version.TryParse(versionText, out version))
+                    version = new Version();
             }
 
             return version;

@@ -117,9 +117,9 @@ namespace Alsazo.AlroLin.Shared.Services
 			lock (_locker) {
 				// The timer is stopped on each tick, so it fires once per failed round; ReConnect
 				// starts it again if that round also fails.
-				_reconnectTimer.Stop ();
+				_reconnectTimer?.Stop ();
 				if (!_disposed) {
-					ReConnect (false);
+					EnsureConnected (false);
 				}
 			}
 		}
@@ -129,18 +129,22 @@ namespace Alsazo.AlroLin.Shared.Services
 			if (!_network.IsInternetReachable)
 				return false;
 
+			HubConnection hubConnection;
+			IHubProxy slideHub;
 			lock (_locker) {
+				if (_disposed)
+					return false;
 				// Tears down the previous connection and its listeners before creating new ones,
 				// so handlers are never attached twice.
 				Disconnect ();
 				try {
-					_hubConnection = new HubConnection (_url);
+					hubConnection = _hubConnection = new HubConnection (_url);
 					_hubConnection.StateChanged += _hubConnection_StateChanged;
 					IConnection connection = _hubConnection;
 					// Read through IConnection because KeepAliveData is set on that interface; the
 					// three spans are 1.5 s, 10 s and 5 s.
 					connection.KeepAliveData = new KeepAliveData (TimeSpan.FromSeconds (1.5), TimeSpan.FromSeconds (10), TimeSpan.FromSeconds (5));
-					_slideHub = _hubConnection.CreateHubProxy (this._hub);
+					slideHub = _slideHub = _hubConnection.CreateHubProxy (this._hub);
 					_listeners = _onAttachListeners (_slideHub).ToList ();
 				} catch {
 					return false;
@@ -148,11 +152,11 @@ namespace Alsazo.AlroLin.Shared.Services
 			}
 
 			try {
-				await _hubConnection.Start ();
+				await hubConnection.Start ();
 
-				await _onHubConnectionStarted (_slideHub);
+				await _onHubConnectionStarted (slideHub);
 					
-				return _hubConnection.State == Microsoft.AspNet.SignalR.Client
+				return hubConnection.State == Microsoft.AspNet.SignalR.Client
 				.ConnectionState.Connected;
 			} catch (Exception) {
 				return false;
@@ -168,17 +172,15 @@ namespace Alsazo.AlroLin.Shared.Services
 			if (change.NewState == Microsoft.AspNet.SignalR.Client.ConnectionState.Disconnected) {
 				// the connection was closed, most likely by a server-side configuration error
 				await Task.Delay (1000);
-				await ReConnect ();
+				await EnsureConnected ();
 			}
 		}
 
 		public async Task Invoke(string method, params object[] args)
 		{
-			await EnsureConnected ();
-			try {
-				await _slideHub.Invoke (method, args);
-			} catch {
-			}
+			if (!await EnsureConnected ())
+				throw new Exception ($"Could not connect to hub {_hub}");
+			await _slideHub.Invoke (method, args);
 		}
 
 		public void Dispose()
@@ -186,6 +188,8 @@ namespace Alsazo.AlroLin.Shared.Services
 			lock (_locker) {
 				_disposed = true;
 				Disconnect ();
+				_reconnectTimer?.Dispose ();
+				_reconnectTimer = null;
 			}
 		}
 
