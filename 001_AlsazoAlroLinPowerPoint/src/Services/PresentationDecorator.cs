@@ -510,6 +510,7 @@ namespace Alsazo.AlroLin.PowerPoint.Services {
                     HorizontalAlign = HorizontalAlign.{5},
                     HorizontalOffset = {6}f
                 }});", tag, shape.Height.ToString(CultureInfo.InvariantCulture), shape.Width.ToString(CultureInfo.InvariantCulture), t.CurrentLayout.VerticalAlign, GetVerticalOffset(slides, shape, t.CurrentLayout).ToString(CultureInfo.InvariantCulture), t.CurrentLayout.HorizontalAlign, GetHorizontalOffset(slides, shape, t.CurrentLayout).ToString(CultureInfo.InvariantCulture));
+                    System.Diagnostics.Trace.WriteLine(temp);
                 }
             }
         }

@@ -17,6 +17,7 @@ namespace Alsazo.AlroLin.PowerPoint.Utils
         private const int Jobinterval = 5000; //5 seconds
         private static Logger _logger;       
         private SortedSet<SlideUploadError> _errors = new SortedSet<SlideUploadError>();
+        private readonly object _locker = new object();
         private Timer _logSendTimer;
 
         private readonly INetworkReachability _networkReachability;
@@ -43,6 +44,7 @@ namespace Alsazo.AlroLin.PowerPoint.Utils
         {
             if (!_networkReachability.IsInternetReachable) return;
 
+            lock (_locker)
             while (_errors != null && _errors.Any())
             {
                 var error = _errors.Min;
@@ -63,7 +65,7 @@ namespace Alsazo.AlroLin.PowerPoint.Utils
 
         public void LogSlideUploadError(Exception ex, string publicationCode, string slideId, int slideIndex)
         {
-            _errors.Add(new SlideUploadError(new WrappedException(ex), publicationCode, slideId, slideIndex));
+            lock (_locker) _errors.Add(new SlideUploadError(new WrappedException(ex), publicationCode, slideId, slideIndex));
         }
 
         public async Task SaveLog()
@@ -117,7 +119,7 @@ namespace Alsazo.AlroLin.PowerPoint.Utils
             {
                 using (var memStream = new StringWriter())
                 {
-                    serializer.Serialize(memStream, _errors.ToList());
+                    lock (_locker) serializer.Serialize(memStream, _errors.ToList());
                     string text = memStream.ToString();
 
                     string tempFolder = Path.GetTempPath();

@@ -11,12 +11,12 @@ namespace Alsazo.AlroLin.PowerPoint.Utils
         {
             if (ppConnector == null) return;
             if (_isStarted) return;
+            _isStarted = true;
 
             ThreadPool.QueueUserWorkItem(u =>
             {
                 try
                 {
-                    _isStarted = true;
                     while (ppConnector.ActivePresentation != null)
                     {
                         if (PresentationDecorator.IsPublished(ppConnector.ActivePresentation) && !ppConnector.ActivePresentation.Final)

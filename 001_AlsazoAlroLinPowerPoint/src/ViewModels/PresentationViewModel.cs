@@ -95,9 +95,9 @@ namespace Alsazo.AlroLin.PowerPoint.ViewModels
           ThisAddIn.Services.Get<IPrepareThePublicationForStart>().PrepareForStart(publication);
         }
       }
-      catch (Exception)
+      catch (Exception ex)
       {
-
+        Track.Report(ex, "Opening presentation failed");
       }
     }
 

@@ -15,8 +15,8 @@ namespace Alsazo.AlroLin.PowerPoint.Views
     public partial class PublicationProcessProgressWindow : IPublicationProcessProgress, IDisposable
     {
         /// <summary>
-        /// Created by Done and completed only when the close button is clicked, so callers can
-        /// await the user closing the window.
+        /// Created by Done and completed when the window closes, by the close button or the title
+        /// bar, so callers can await the user closing the window.
         /// </summary>
         private TaskCompletionSource<object> _closeTask;
         /// <summary>
@@ -27,6 +27,7 @@ namespace Alsazo.AlroLin.PowerPoint.Views
         public PublicationProcessProgressWindow()
         {
             InitializeComponent();
+            Closed += (sender, e) => { _closed = true; _closeTask?.TrySetResult(null); };
         }
         
         void IPublicationProcessProgress.Show()
@@ -59,9 +60,10 @@ namespace Alsazo.AlroLin.PowerPoint.Views
             progress.Visibility = System.Windows.Visibility.Collapsed;
             closeBorder.Visibility = System.Windows.Visibility.Visible;
 
-            // A fresh source on every Done call, so the returned task belongs to this call; the
-            // click handler completes it and needs Done to have run first.
+            // A fresh source on every Done call, so the returned task belongs to this call; closing
+            // the window completes it, and a window already closed completes it here.
             _closeTask = new TaskCompletionSource<object>();
+            if (_closed) _closeTask.SetResult(null);
 
             return _closeTask.Task;
         }
@@ -101,7 +103,7 @@ namespace Alsazo.AlroLin.PowerPoint.Views
             // The flag is set before Close, so a Dispose during or after closing returns early.
             _closed = true;
             this.Close();
-            _closeTask.SetResult(null);
+            _closeTask.TrySetResult(null);
         }
     }
 }
