@@ -116,9 +116,9 @@ namespace Alsazo.AlroLin.PowerPoint.Installer.Runner
         {
             string name = Path.GetFileNameWithoutExtension(baseFileName);
             string ext = Path.GetExtension(baseFileName);
-            // For baseFileName "AlrolinTutorial.pptx" under a German culture this yields
+            // For baseFileName "AlrolinTutorial.pptx" under a German UI language this yields
             // "AlrolinTutorial_de.pptx".
-            return string.Format("{0}_{1}{2}", name, System.Globalization.CultureInfo.CurrentCulture.TwoLetterISOLanguageName.ToLowerInvariant(), ext);
+            return string.Format("{0}_{1}{2}", name, System.Globalization.CultureInfo.CurrentUICulture.TwoLetterISOLanguageName.ToLowerInvariant(), ext);
         }
 
         /// <summary>
@@ -145,9 +145,10 @@ namespace Alsazo.AlroLin.PowerPoint.Installer.Runner
             // Close all the powerpoint instances first
             foreach (Process ps in processes)
             {
-                // Kill ends the process without a save prompt, and the loop does not wait for exit
-                // before the next launch step.
+                // Kill ends the process without a save prompt; waiting for the exit keeps the next
+                // launch step from handing its file to a dying instance.
                 ps.Kill();
+                ps.WaitForExit();
             }
             return true;
         }
