@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using Alsazo.AlroLin.Presenter.Model;
 using Alsazo.AlroLin.Presenter.Services;
@@ -60,12 +58,7 @@ namespace Alsazo.AlroLin.Tests
         public async Task UploadAndUpdate_FailWhenTheServerCannotBeReached()
         {
             Publication publication = await UploadNew(1);
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-
-            ParseClient.Initialize(new ParseClient.Configuration { ApplicationId = ParseServer.AppId, Server = "http://127.0.0.1:" + port + "/parse/" });
+            ParseClient.Initialize(new ParseClient.Configuration { ApplicationId = ParseServer.AppId, Server = "http://127.0.0.1:" + SlideHubTests.ClosedPort() + "/parse/" });
             try
             {
                 publication.Code = null;

@@ -24,6 +24,18 @@ namespace Alsazo.AlroLin.Tests
             return new SignalRServerConnector(new SignalRServerConnectorConfiguration(url), new NetworkReachability("127.0.0.1"));
         }
 
+        /// <summary>
+        /// A local port that nothing listens on.
+        /// </summary>
+        internal static int ClosedPort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
         private static JToken ReceivedCall(string method, string presentationCode)
         {
             using (var client = new WebClient())
@@ -63,12 +75,7 @@ namespace Alsazo.AlroLin.Tests
         [Fact]
         public async Task SendWithoutHubFails()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-
-            using (var connector = CreateConnector("http://127.0.0.1:" + port + "/"))
+            using (var connector = CreateConnector("http://127.0.0.1:" + ClosedPort() + "/"))
             {
                 var send = connector.Send(new SlideChange { PresentationCode = "offline", FromSlide = 0, ToSlide = 1 });
                 Assert.Same(send, await Task.WhenAny(send, Task.Delay(TimeSpan.FromSeconds(10))));
