@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Alsazo.AlroLin.PowerPoint.Services;
@@ -61,12 +62,16 @@ namespace Alsazo.AlroLin.PowerPoint.Tests
             try
             {
                 SlideShowView view = deck.SlideShowSettings.Run().View;
-                view.Next();
-                view.Next();
-                view.Previous();
+                // Each send runs on its own, so the next move waits until the hub has the last one,
+                // as a presenter's moves are apart.
+                Action[] moves = { view.Next, view.Next, view.Previous };
+                for (int i = 0; i < moves.Length; i++)
+                {
+                    moves[i]();
+                    Assert.True(await AddIn.Eventually(() => AddIn.HubCalls("SlideChange", publication.Id).Length > i));
+                }
 
                 // Visible indexes: the hidden second slide is not counted.
-                Assert.True(await AddIn.Eventually(() => AddIn.HubCalls("SlideChange", publication.Id).Length >= 3));
                 Assert.Equal(new[] { "0>1", "1>2", "2>1" }, AddIn.HubCalls("SlideChange", publication.Id)
                     .Select(c => c["FromSlide"] + ">" + c["ToSlide"]).Reverse().Take(3).Reverse());
                 Assert.True(await AddIn.Eventually(async () => (int)(await AddIn.StoredPublication(publication.Id))["MaxSlideShown"] == 2));
