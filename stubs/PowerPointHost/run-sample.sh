@@ -16,6 +16,6 @@ id=$(post Publication '{"Code":"'$((RANDOM % 900000 + 100000))'","MaxSlideShown"
 deck=$(mktemp -d)/Published.pptx
 printf 'final true\ntag AlroLin.Id=%s\nslide\nslide hidden\nslide\nslide\n' "$id" > "$deck"
 { echo "open $deck"; sleep 3; printf 'show\nnext\nnext\nprev\n'; sleep 2; echo quit; } |
-    mono stubs/PowerPointHost/bin/Debug/net48/PowerPointHost.exe 001_AlsazoAlroLinPowerPoint/bin/Debug/net48/Alsazo.AlroLin.PowerPoint.dll
+    mono stubs/PowerPointHost/bin/Debug/net48/PowerPointHost.exe AlsazoAlroLinPowerPoint/bin/Debug/net48/Alsazo.AlroLin.PowerPoint.dll
 echo "publication $id on the server:"
 curl -sf -H "X-Parse-Application-Id: ${ALROLIN_PARSE_APP_ID:-alrolin}" "${parse%/}/classes/Publication/$id"; echo
