@@ -94,22 +94,22 @@ namespace Alsazo.AlroLin.PowerPoint.Services {
             /// alignment use the shape's own width and height. The offsets are added after that,
             /// measured from the aligned position in points.
             /// </summary>
-            internal void ApplyTo(Presentation slides, Shape shape) {
+            internal void ApplyTo(Presentation presentation, Shape shape) {
                 shape.Width = Width;
                 shape.Height = Height;
                 if (VerticalAlign == VerticalAlignment.Top)
-                    shape.TopIn(slides);
+                    shape.TopIn(presentation);
                 else if (VerticalAlign == VerticalAlignment.Center)
-                    shape.CenterVerticallyIn(slides);
+                    shape.CenterVerticallyIn(presentation);
                 else
-                    shape.BottomIn(slides);
+                    shape.BottomIn(presentation);
 
                 if (HorizontalAlign == HorizontalAlign.Left)
-                    shape.LeftIn(slides);
+                    shape.LeftIn(presentation);
                 else if (HorizontalAlign == HorizontalAlign.Center)
-                    shape.CenterHorizontallyIn(slides);
+                    shape.CenterHorizontallyIn(presentation);
                 else
-                    shape.RightIn(slides);
+                    shape.RightIn(presentation);
 
                 shape.MoveX(HorizontalOffset);
                 shape.MoveY(VerticalOffset);
@@ -140,17 +140,17 @@ namespace Alsazo.AlroLin.PowerPoint.Services {
 
         #region tag reader/writer
 
-        public static string GetCode(Presentation slides) {
-            return slides.Tags[CodeTag];
+        public static string GetCode(Presentation presentation) {
+            return presentation.Tags[CodeTag];
         }
 
-        public static string GetId(Presentation slides) {
-            return slides.Tags[IdTag];
+        public static string GetId(Presentation presentation) {
+            return presentation.Tags[IdTag];
         }
 
-        public static Slide GetInfoSlide(Presentation slides, string infoSlideTagValue) {
+        public static Slide GetInfoSlide(Presentation presentation, string infoSlideTagValue) {
             //we can not use InfoSlideFirstIndex because there may be several Alrolin.Information.Slide2 added before the last slide
-            return slides.Slides.OfType<Slide>().FirstOrDefault(s => s.Tags[InfoSlideTagKey] == infoSlideTagValue);
+            return presentation.Slides.OfType<Slide>().FirstOrDefault(s => s.Tags[InfoSlideTagKey] == infoSlideTagValue);
         }
 
         public static void MarkAsPublished() {
@@ -226,24 +226,24 @@ namespace Alsazo.AlroLin.PowerPoint.Services {
             if (IsPublished() && !force)
                 return null;
 
-            Presentation slides = ThisAddIn.Services.Get<IPowerPoint>().ActivePresentation;
-            var transaction = new UnsafeTransaction(slides);
+            Presentation presentation = ThisAddIn.Services.Get<IPowerPoint>().ActivePresentation;
+            var transaction = new UnsafeTransaction(presentation);
 
             // Earlier banners and info slides are removed first. Repeated runs therefore do not
             // stack decorations, and banner positions are counted from the user's slides only.
             Undecorate(true);
 
-            float slideWidth = slides.PageSetup.SlideWidth;
-            float slideHeight = slides.PageSetup.SlideHeight;
+            float slideWidth = presentation.PageSetup.SlideWidth;
+            float slideHeight = presentation.PageSetup.SlideHeight;
 
             // Banner slides are chosen before the info slides are inserted, so the inserted slides
             // do not shift the banner positions.
-            Slide[] allSlides = slides.Slides.OfType<Slide>().ToArray();
+            Slide[] allSlides = presentation.Slides.OfType<Slide>().ToArray();
             foreach (Slide slide in allSlides.Where(slide => IsBannerSlide(allSlides, slide)))
                 DecorateWithBanner(publication, slide, slideWidth, slideHeight);
 
             foreach (var infoSlideData in InfoSlides)
-                SetupInfoSlide(publication.Code, slides, infoSlideData);
+                SetupInfoSlide(publication.Code, presentation, infoSlideData);
 
             return transaction;
         }
@@ -257,13 +257,13 @@ namespace Alsazo.AlroLin.PowerPoint.Services {
             if (!power.Is2007)
                 power.Application.StartNewUndoEntry();
 
-            Presentation slides = power.ActivePresentation;
+            Presentation presentation = power.ActivePresentation;
             // This also removes banner shapes on the slide master.
-            foreach (Shape shape in GetCodeShapes(slides))
+            foreach (Shape shape in GetCodeShapes(presentation))
                 shape.Delete();
 
             foreach (var infoSlideData in InfoSlides) {
-                Slide infoSlide = GetInfoSlide(slides, infoSlideData.TagValue);
+                Slide infoSlide = GetInfoSlide(presentation, infoSlideData.TagValue);
                 if (infoSlide != null)
                     infoSlide.Delete();
             }
@@ -388,11 +388,11 @@ namespace Alsazo.AlroLin.PowerPoint.Services {
             return presentation.Slides.OfType<Slide>().SelectMany(s => s.Shapes.FindShapesByTag(CodeShapeTag)).Union(presentation.SlideMaster.Shapes.FindShapesByTag(CodeShapeTag));
         }
 
-        private static Slide GetOrCreateInfoSlide(Presentation slides, InfoSlideData infoSlideData) {
-            Slide infoSlide = GetInfoSlide(slides, infoSlideData.TagValue);
+        private static Slide GetOrCreateInfoSlide(Presentation presentation, InfoSlideData infoSlideData) {
+            Slide infoSlide = GetInfoSlide(presentation, infoSlideData.TagValue);
             if (infoSlide == null) {
                 //calculate index: since hidden slides may count, we need to use non-Hidden slides for counting
-                var nonHiddenSlides = slides.Slides.Cast<Slide>().Where(slide => !slide.IsHidden());
+                var nonHiddenSlides = presentation.Slides.Cast<Slide>().Where(slide => !slide.IsHidden());
                 int insertIndex = 0;
                 // A negative Index means the slide is placed after the last visible slide. This
                 // throws when every slide is hidden; SetupInfoSlide catches it.
@@ -408,21 +408,21 @@ namespace Alsazo.AlroLin.PowerPoint.Services {
                     insertIndex = filteredSlides.ElementAt(infoSlideData.Index - 1).SlideIndex;
                 }
 
-                infoSlide = slides.Slides.Add(insertIndex, PpSlideLayout.ppLayoutBlank);
+                infoSlide = presentation.Slides.Add(insertIndex, PpSlideLayout.ppLayoutBlank);
                 // This tag is the only way GetInfoSlide and Undecorate find the slide again.
                 infoSlide.Tags.Add(InfoSlideTagKey, infoSlideData.TagValue);
             }
             return infoSlide;
         }
 
-        private static void SetupInfoSlide(string code, Presentation slides, InfoSlideData infoSlideData) {
+        private static void SetupInfoSlide(string code, Presentation presentation, InfoSlideData infoSlideData) {
             try {
                 // Every shape below is created at (0, 0) with its layout size. Relayout then moves
                 // each one to its place.
-                Slide infoSlide = GetOrCreateInfoSlide(slides, infoSlideData);
+                Slide infoSlide = GetOrCreateInfoSlide(presentation, infoSlideData);
 
                 //background
-                infoSlide.Shapes.AddShape(MsoAutoShapeType.msoShapeRectangle, InfoSlideBackgroundShapeTag, 0, 0, slides.PageSetup.SlideWidth, slides.PageSetup.SlideHeight, Color.Black, Color.White, false);
+                infoSlide.Shapes.AddShape(MsoAutoShapeType.msoShapeRectangle, InfoSlideBackgroundShapeTag, 0, 0, presentation.PageSetup.SlideWidth, presentation.PageSetup.SlideHeight, Color.Black, Color.White, false);
 
                 //title
                 infoSlide.Shapes.AddTextShape(InfoSlideTitleShapeTag, Catalog.GetString("This presentation is available via"), 0, 0, _infoSlideLayout[InfoSlideTitleShapeTag].Width, _infoSlideLayout[InfoSlideTitleShapeTag].Height, 18, false, PpParagraphAlignment.ppAlignRight, MsoTextOrientation.msoTextOrientationHorizontal);
@@ -447,7 +447,7 @@ namespace Alsazo.AlroLin.PowerPoint.Services {
                 // Relayout calls First() on each layout tag, so every key in _infoSlideLayout
                 // needs a shape on the slide. The background has no layout entry and keeps its
                 // full-slide bounds.
-                Relayout(slides, infoSlide);
+                Relayout(presentation, infoSlide);
             }
             catch (Exception) {
                     // If something goes wrong in the decoration process just show the presentation without the Info-Slide
@@ -458,33 +458,33 @@ namespace Alsazo.AlroLin.PowerPoint.Services {
         #region layout sudo
 
         //call this method while debugging to add / update info slide and to update layout
-        public static void InsertInfoSlideForDebugging(Presentation slides) {
+        public static void InsertInfoSlideForDebugging(Presentation presentation) {
             foreach (var infoSlideData in InfoSlides)
-                SetupInfoSlide("999999", slides, infoSlideData);
+                SetupInfoSlide("999999", presentation, infoSlideData);
         }
 
         //call this method while debugging to update info slide layout
-        public static void MakeLayoutForDebugging(Presentation slides) {
+        public static void MakeLayoutForDebugging(Presentation presentation) {
             // This stops at the first info slide that is missing, so later info slides are not
             // laid out.
-            foreach (Slide infoSlide in InfoSlides.Select(infoSlideData => GetInfoSlide(slides, infoSlideData.TagValue))) {
+            foreach (Slide infoSlide in InfoSlides.Select(infoSlideData => GetInfoSlide(presentation, infoSlideData.TagValue))) {
                 if (infoSlide == null)
                     return;
 
-                Relayout(slides, infoSlide);
+                Relayout(presentation, infoSlide);
             }
         }
 
-        private static void Relayout(Presentation slides, Slide infoSlide) {
+        private static void Relayout(Presentation presentation, Slide infoSlide) {
             foreach (LayoutInformation layout in _infoSlideLayout.Values) {
                 Shape shape = infoSlide.Shapes.FindShapesByTag(layout.Tag).First();
 
-                layout.ApplyTo(slides, shape);
+                layout.ApplyTo(presentation, shape);
             }
         }
 
-        public static void PrintInfoSlideLayout(Presentation slides) {
-            foreach (Slide infoSlide in InfoSlides.Select(infoSlideData => GetInfoSlide(slides, infoSlideData.TagValue))) {
+        public static void PrintInfoSlideLayout(Presentation presentation) {
+            foreach (Slide infoSlide in InfoSlides.Select(infoSlideData => GetInfoSlide(presentation, infoSlideData.TagValue))) {
                 if (infoSlide == null)
                     return;
 
@@ -499,7 +499,7 @@ namespace Alsazo.AlroLin.PowerPoint.Services {
                     Shape shape = t.Shape;
                     string tag = t.Tag;
 
-                    string temp = string.Format(@"
+                    string entry = string.Format(@"
                 _infoSlideLayout.Add({0}, new LayoutInformation
                 {{
                     Tag = {0},
@@ -509,19 +509,18 @@ namespace Alsazo.AlroLin.PowerPoint.Services {
                     VerticalOffset = {4}f,
                     HorizontalAlign = HorizontalAlign.{5},
                     HorizontalOffset = {6}f
-                }});", tag, shape.Height.ToString(CultureInfo.InvariantCulture), shape.Width.ToString(CultureInfo.InvariantCulture), t.CurrentLayout.VerticalAlign, GetVerticalOffset(slides, shape, t.CurrentLayout).ToString(CultureInfo.InvariantCulture), t.CurrentLayout.HorizontalAlign, GetHorizontalOffset(slides, shape, t.CurrentLayout).ToString(CultureInfo.InvariantCulture));
-                    System.Diagnostics.Trace.WriteLine(temp);
+                }});", tag, shape.Height.ToString(CultureInfo.InvariantCulture), shape.Width.ToString(CultureInfo.InvariantCulture), t.CurrentLayout.VerticalAlign, GetVerticalOffset(presentation, shape, t.CurrentLayout).ToString(CultureInfo.InvariantCulture), t.CurrentLayout.HorizontalAlign, GetHorizontalOffset(presentation, shape, t.CurrentLayout).ToString(CultureInfo.InvariantCulture));
+                    System.Diagnostics.Trace.WriteLine(entry);
                 }
             }
         }
 
-        private static float GetHorizontalOffset(Presentation slides, Shape shape, LayoutInformation layout) {
+        private static float GetHorizontalOffset(Presentation presentation, Shape shape, LayoutInformation layout) {
             if (layout.HorizontalAlign == HorizontalAlign.Center) {
                 // This is the reverse of ApplyTo for centred shapes. On a 720 point wide slide, a
                 // 320 point shape at Left 75 gives 75 + (320 - 720) / 2 = -125, the title's
                 // offset.
-                float offset = shape.Left + (shape.Width - slides.PageSetup.SlideWidth) / 2;
-                return offset;
+                return shape.Left + (shape.Width - presentation.PageSetup.SlideWidth) / 2;
             }
 
             if (layout.HorizontalAlign == HorizontalAlign.Left)
@@ -529,13 +528,12 @@ namespace Alsazo.AlroLin.PowerPoint.Services {
 
             // For right alignment, the offset is the negative distance from the right edge,
             // matching a MoveX after RightIn.
-            return shape.GetRight(slides) * -1;
+            return shape.GetRight(presentation) * -1;
         }
 
-        private static float GetVerticalOffset(Presentation slides, Shape shape, LayoutInformation layout) {
+        private static float GetVerticalOffset(Presentation presentation, Shape shape, LayoutInformation layout) {
             if (layout.VerticalAlign == VerticalAlignment.Center) {
-                float offset = shape.Top + (shape.Height - slides.PageSetup.SlideHeight) / 2;
-                return offset;
+                return shape.Top + (shape.Height - presentation.PageSetup.SlideHeight) / 2;
             }
 
             if (layout.VerticalAlign == VerticalAlignment.Top)
@@ -543,7 +541,7 @@ namespace Alsazo.AlroLin.PowerPoint.Services {
 
             // For bottom alignment, the offset is the negative distance from the bottom edge,
             // matching a MoveY after BottomIn.
-            return shape.GetBottom(slides) * -1;
+            return shape.GetBottom(presentation) * -1;
         }
 
         #endregion

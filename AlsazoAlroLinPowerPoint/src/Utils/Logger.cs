@@ -71,7 +71,7 @@ namespace Alsazo.AlroLin.PowerPoint.Utils
         public async Task SaveLog()
         {
             //First save to disk
-            await Task.Run(bw);
+            await Task.Run(WriteLogFile);
         }
 
 
@@ -111,16 +111,16 @@ namespace Alsazo.AlroLin.PowerPoint.Utils
 
         private string logFileName = "UploadErrorLog.xml";
 
-        private void bw()
+        private void WriteLogFile()
         {
             var serializer = new XmlSerializer(typeof(List<SlideUploadError>));
 
             try
             {
-                using (var memStream = new StringWriter())
+                using (var writer = new StringWriter())
                 {
-                    lock (_locker) serializer.Serialize(memStream, _errors.ToList());
-                    string text = memStream.ToString();
+                    lock (_locker) serializer.Serialize(writer, _errors.ToList());
+                    string text = writer.ToString();
 
                     string tempFolder = Path.GetTempPath();
                     string filePath = Path.Combine(tempFolder, logFileName);

@@ -53,17 +53,17 @@ namespace Alsazo.AlroLin.PowerPoint.Views
         private void Cleanup()
         {
             _viewModel.OnPresentationClosed();
-            _viewModel.PublishPresentation.CanExecuteChanged -= StartPresentation_CanExecuteChanged;
+            _viewModel.PublishPresentation.CanExecuteChanged -= PublishPresentation_CanExecuteChanged;
         }
 
         private void application_AfterPresentationOpen(Microsoft.Office.Interop.PowerPoint.Presentation p)
         {
             PresentationDecorator.DeleteIdAndCodeTag(p);
-            _viewModel.PublishPresentation.CanExecuteChanged += StartPresentation_CanExecuteChanged;
+            _viewModel.PublishPresentation.CanExecuteChanged += PublishPresentation_CanExecuteChanged;
             _viewModel.OnPresentationOpened();
         }
 
-        void StartPresentation_CanExecuteChanged(object sender, EventArgs e)
+        void PublishPresentation_CanExecuteChanged(object sender, EventArgs e)
         {
             _ribbon.InvalidateControl("btnPublishPresentation");
         }

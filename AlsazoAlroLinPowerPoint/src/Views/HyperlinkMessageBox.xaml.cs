@@ -40,10 +40,10 @@ namespace Alsazo.AlroLin.PowerPoint.Views
             var window = new HyperlinkMessageBox { Title = title, Message = text, NavigateUri = uri };
 
             //Get powerpoint window handle
-            dynamic app = ThisAddIn.Services.Get<IPowerPoint>().Application.ActiveWindow;
-            var owner = new OfficeWin32Window(app).Handle;
-            var hwnd = new System.Windows.Interop.WindowInteropHelper(window);
-            hwnd.Owner = owner;
+            dynamic activeWindow = ThisAddIn.Services.Get<IPowerPoint>().Application.ActiveWindow;
+            var owner = new OfficeWin32Window(activeWindow).Handle;
+            var interopHelper = new System.Windows.Interop.WindowInteropHelper(window);
+            interopHelper.Owner = owner;
             window.ShowDialog();
         }
 

@@ -39,8 +39,8 @@ namespace Alsazo.AlroLin.PowerPoint.Views
 
             // Owning the dialog by the active PowerPoint window's handle keeps it centered on and
             // in front of that window; a WPF window cannot take a Win32 owner directly.
-            var presentation = ThisAddIn.Services.Get<IPowerPoint>().Application;
-            var window = new OfficeWin32Window(presentation.ActiveWindow);
+            var application = ThisAddIn.Services.Get<IPowerPoint>().Application;
+            var window = new OfficeWin32Window(application.ActiveWindow);
             var handle = window.Handle;
             var interopHelper = new WindowInteropHelper(this) { Owner = handle };
 
