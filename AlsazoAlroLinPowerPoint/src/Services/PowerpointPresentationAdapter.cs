@@ -121,17 +121,16 @@ namespace Alsazo.AlroLin.PowerPoint.Services
             // 1.
             var slides = application.ActivePresentation.Slides.Cast<Slide>()
                 .Where(s => !SlideHelpers.IsHidden(s));
-            int alroLinSlideIndex = slides.ToList().IndexOf(currentSlide);
-            return alroLinSlideIndex;
+            return slides.ToList().IndexOf(currentSlide);
         }
 
         private static bool IsSlideShowAdvancedFastAndNotFinished(
           SlideShowWindow slideShowWindow)
         {
-            // A build that arrives within 2.85 seconds (0.95 of 3 seconds) of the slide being
-            // shown counts as too fast.
+            // A build that arrives within 2.85 seconds (0.95 of the banner's 3 second fade-in) of the
+            // slide being shown counts as too fast.
             bool movedTooFast =
-              slideShowWindow.View.SlideElapsedTime < 0.95 * 3.0;
+              slideShowWindow.View.SlideElapsedTime < 0.95 * PresentationDecorator.FadeInDuration;
 
             return movedTooFast &&
                    slideShowWindow.View.State != PpSlideShowState.ppSlideShowDone &&

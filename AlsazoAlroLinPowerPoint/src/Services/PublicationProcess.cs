@@ -33,7 +33,6 @@ namespace Alsazo.AlroLin.PowerPoint.Services
 			IUpdateThePublication updateThePublication,
 			IPowerPoint powerPoint,
 			ISendTheCurrentSlide sendTheCurrentSlide)
-			: base()
 		{
 			_publicationCreator = publicationCreator;
 			_uploadThePublication = uploadThePublication;
@@ -140,14 +139,12 @@ namespace Alsazo.AlroLin.PowerPoint.Services
 			var id = PresentationDecorator.GetId(activePresentation);
 			if (!String.IsNullOrEmpty(id))
 			{
-				var publication = await ThisAddIn.Services.Get<IGetThePublication>().GetById(id);
-				return publication;
+				return await ThisAddIn.Services.Get<IGetThePublication>().GetById(id);
 			}
 			var code = PresentationDecorator.GetCode(activePresentation);
 			if (!String.IsNullOrEmpty(code))
 			{
-				var publication = await ThisAddIn.Services.Get<IGetThePublication>().GetByCode(code);
-				return publication;
+				return await ThisAddIn.Services.Get<IGetThePublication>().GetByCode(code);
 			}
 
 			return null;
@@ -199,7 +196,7 @@ namespace Alsazo.AlroLin.PowerPoint.Services
 
 						// Progress is measured before this slide counts, so it runs 0..(n-1)/n;
 						// with 4 slides it reports 0, 25, 50 and 75, and Done takes it to the end.
-						if (progress != null) progress.UpdateProgress((int)((double)i / (double)slideFiles.Count * 100));
+						if (progress != null) progress.UpdateProgress((int)((double)i / slideFiles.Count * 100));
 
 						return true;
 					}

@@ -34,8 +34,7 @@ namespace Alsazo.AlroLin.PowerPoint.Utils
         {
             // Add-in resources win; presenter resources are consulted only when the add-in has no
             // entry for the key. Null results when neither has it.
-            var value = _resourceManager.GetString(arg) ?? _resourceManagerPresenter.GetString(arg);
-            return value;
+            return _resourceManager.GetString(arg) ?? _resourceManagerPresenter.GetString(arg);
         }
 
         #endregion

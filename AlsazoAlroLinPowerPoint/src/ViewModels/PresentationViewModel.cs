@@ -190,18 +190,14 @@ namespace Alsazo.AlroLin.PowerPoint.ViewModels
     {
       if (_powerPointConnector.ActivePresentation == null) return null;
 
-      var code = PresentationDecorator.GetCode(_powerPointConnector.ActivePresentation);
-
-      return code;
+      return PresentationDecorator.GetCode(_powerPointConnector.ActivePresentation);
     }
 
     private string GetCurrentPublicationId()
     {
       if (_powerPointConnector.ActivePresentation == null) return null;
 
-      var publicationId = PresentationDecorator.GetId(_powerPointConnector.ActivePresentation);
-
-      return publicationId;
+      return PresentationDecorator.GetId(_powerPointConnector.ActivePresentation);
     }
 
     public void OnWindowActivate(Microsoft.Office.Interop.PowerPoint.Presentation pres)

@@ -72,9 +72,7 @@ namespace Alsazo.AlroLin.PowerPoint.Views
 
         public string GetCustomUI(string ribbonID)
         {
-            var customUI = GetResourceText("Alsazo.AlroLin.PowerPoint.Views.AlroLinRibbon.xml");
-
-            return customUI;
+            return GetResourceText("Alsazo.AlroLin.PowerPoint.Views.AlroLinRibbon.xml");
         }
 
         #endregion

@@ -184,11 +184,10 @@ namespace Alsazo.AlroLin.Presenter.Services
         /// </summary>
         private static ParseQuery<ParseObject> BuildPublicationByCodeQuery(string publicationCode)
         {
-            ParseQuery<ParseObject> query = ParseObject.GetQuery(typeof(Publication).Name)
+            return ParseObject.GetQuery(typeof(Publication).Name)
                 .WhereEqualTo("Code", publicationCode)
                 .WhereLessThanOrEqualTo("PublishedAt", DateTime.Now.ToUniversalTime())
                 .WhereGreaterThanOrEqualTo("ValidUntil", DateTime.Now.ToUniversalTime());
-            return query;
         }
         /// <summary>
         /// Slides are not rebuilt; the returned presentation carries only its title.
@@ -263,8 +262,7 @@ namespace Alsazo.AlroLin.Presenter.Services
             {
                 var query = ParseObject.GetQuery("View")
                            .WhereEqualTo("Publication", ParseObject.CreateWithoutData(typeof(Publication).Name, parsePublication.ObjectId));
-                int audience = await query.CountAsync();
-                return audience;
+                return await query.CountAsync();
             }
             return 0;
         }
